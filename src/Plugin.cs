@@ -45,8 +45,8 @@ namespace LiteStack
         private static void AddButton(InventoryGui gui, bool chest)
         {
             RectTransform panel = chest ? gui.m_container : gui.m_player;
-            TMP_Text vanilla = chest ? gui.m_containerWeight : gui.m_weight;
-            RectTransform backing = (RectTransform)vanilla.transform.parent;
+            TMP_Text weight = chest ? gui.m_containerWeight : gui.m_weight;
+            RectTransform backing = (RectTransform)weight.transform.parent;
             // The cloned weight backing becomes a plain tab drawn behind the button; the next
             // sibling index places it directly after the original.
             RectTransform tab = UnityEngine.Object.Instantiate(backing, backing.parent, false);
@@ -84,7 +84,7 @@ namespace LiteStack
             rect.anchorMin = rect.anchorMax = rect.pivot = new Vector2(0.5f, 0.5f);
             rect.sizeDelta = new Vector2(62, 34);
             button.gameObject.SetActive(true);
-            button.gameObject.AddComponent<StackPosition>().Setup(rect, tab, vanilla.rectTransform, chest ? null : gui.m_armor.rectTransform);
+            button.gameObject.AddComponent<StackPosition>().Setup(rect, tab, weight.rectTransform, chest ? null : gui.m_armor.rectTransform);
         }
 
         private static void Click(InventoryGui gui, bool chest)
