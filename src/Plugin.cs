@@ -106,7 +106,7 @@ namespace LiteStack
     internal sealed class StackPosition : MonoBehaviour
     {
         private RectTransform button, tab, weight, armor;
-        internal void Setup(RectTransform rect, RectTransform backing, RectTransform scale, RectTransform shield) { button = rect; tab = backing; weight = scale; armor = shield; LateUpdate(); }
+        internal void Setup(RectTransform button, RectTransform tab, RectTransform weight, RectTransform armor) { this.button = button; this.tab = tab; this.weight = weight; this.armor = armor; LateUpdate(); }
 
         private void LateUpdate()
         {
